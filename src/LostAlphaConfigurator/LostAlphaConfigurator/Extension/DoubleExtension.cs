@@ -1,0 +1,13 @@
+using System;
+
+namespace LostAlphaConfigurator.Extension {
+	public static class DoubleExtension {
+		public static int GetDecimalCount(this double p_val) {
+			var i = 0;
+			while (Math.Abs(Math.Round(p_val, i) - p_val) > 0)
+				++i;
+
+			return i;
+		}
+	}
+}
