@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using LostAlphaConfigurator.Controls;
 using LostAlphaConfigurator.Infrastructures;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using Microsoft.Win32;
 
 namespace LostAlphaConfigurator.Helpers

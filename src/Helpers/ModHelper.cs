@@ -4,7 +4,7 @@ using LostAlphaConfigurator.Controls;
 using LostAlphaConfigurator.Infrastructures;
 using LostAlphaConfigurator.Models;
 using LostAlphaConfigurator.Readers;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 
 namespace LostAlphaConfigurator.Helpers
 {

@@ -11,7 +11,7 @@ using System.Windows.Input;
 
 using LostAlphaConfigurator.Cloud;
 using LostAlphaConfigurator.Controls;
-using LostAlphaConfigurator.Extensions;
+using LostAlphaConfigurator.Extension;
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
 using LostAlphaConfigurator.Models.Cloud;

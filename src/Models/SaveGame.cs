@@ -2,7 +2,7 @@ using System;
 using System.Windows.Media.Imaging;
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.ViewModels.Base;
 
 namespace LostAlphaConfigurator.Models

@@ -21,7 +21,7 @@ using LostAlphaConfigurator.Models;
 using LostAlphaConfigurator.Models.Cloud;
 using LostAlphaConfigurator.Readers;
 using LostAlphaConfigurator.Services;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.ViewModels.Base;
 using LostAlphaConfigurator.Views.Windows;
 
@@ -290,7 +290,7 @@ namespace LostAlphaConfigurator.ViewModels
                 return true;
             }
 
-            if (!DiscordRpc.ExistDiscordRpcDll && ConnectionHelper.CheckInternet())
+            if (!DiscordRpc.ExistDiscordRpcDll && !ConnectionHelper.CheckInternet())
             {
                 return false;
             }

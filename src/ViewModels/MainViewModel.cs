@@ -18,6 +18,7 @@ using LostAlphaConfigurator.Models.Update;
 using LostAlphaConfigurator.Readers;
 using LostAlphaConfigurator.Services;
 using LostAlphaConfigurator.ViewModels.Base;
+using Language = LostAlphaConfigurator.Infrastructures.Language;
 
 namespace LostAlphaConfigurator.ViewModels
 {

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using LostAlphaConfigurator.Infrastructures;
 using LostAlphaConfigurator.Models;
 using LostAlphaConfigurator.Services;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.Extension;
 
 namespace LostAlphaConfigurator.Readers

@@ -393,7 +393,7 @@ namespace LostAlphaConfigurator.ViewModels
                             Key = l_channelKey,
                             Name = l_channelName,
                             Id = l_channelId,
-                            IsEnabled = !EnabledChannels.Contains(l_channelId)
+                            IsEnabled = EnabledChannels.Contains(l_channelId)
                         };
 
                         l_channelInfos.Add(l_channelInfo);

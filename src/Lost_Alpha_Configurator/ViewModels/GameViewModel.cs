@@ -1,6 +1,6 @@
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Models.Properties;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.ViewModels.Base;
 using LostAlphaConfigurator.Views.Windows;
 

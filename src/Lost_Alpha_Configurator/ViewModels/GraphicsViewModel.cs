@@ -10,7 +10,7 @@ using System.Windows.Input;
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
 using LostAlphaConfigurator.Models.Properties;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.ViewModels.Base;
 using Microsoft.Win32;
 

@@ -9,7 +9,7 @@ using LostAlphaConfigurator.Cloud;
 using LostAlphaConfigurator.Controls;
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.ViewModels.Base;
 
 namespace LostAlphaConfigurator.Models.Update

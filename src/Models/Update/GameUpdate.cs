@@ -9,7 +9,7 @@ using LostAlphaConfigurator.Cloud;
 using LostAlphaConfigurator.Controls;
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 using LostAlphaConfigurator.ViewModels.Base;
 
 namespace LostAlphaConfigurator.Models.Update
@@ -105,7 +105,7 @@ namespace LostAlphaConfigurator.Models.Update
                 return;
             }
 
-            var l_hash = await PCloud.GetUserInfoAsync($"/STALKER_LostAlpha_DC_Patch_v{NewVersion}.exe").ConfigureAwait(false);
+            var l_hash = await PCloud.GetFileHashAsync($"/STALKER_LostAlpha_DC_Patch_v{NewVersion}.exe").ConfigureAwait(false);
 
             var l_cloudHash = l_hash.Md5.ToLowerInvariant();
             var l_localHash = await HashHelper.GetFileHashAsync(Path.Combine(PathHelper.Cache, $"STALKER_LostAlpha_DC_Patch_v{NewVersion}.exe")).ConfigureAwait(false);

@@ -21,6 +21,8 @@ namespace LostAlphaConfigurator.Models.Update
         public ModUpdate(ModInfo p_modInfo)
         {
             ModInfo = p_modInfo;
+            DownloadCommand = p_modInfo.DownloadModCommand;
+            UpdateCommand = p_modInfo.UpdateModCommand;
         }
     }
 }

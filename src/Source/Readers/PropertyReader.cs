@@ -9,7 +9,7 @@ using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
 using LostAlphaConfigurator.Models.Properties;
 using LostAlphaConfigurator.Models.Properties.Controls;
-using LostAlphaConfigurator.Services.IoC;
+using static LostAlphaConfigurator.Services.IoC;
 
 namespace LostAlphaConfigurator.Readers
 {

@@ -15,5 +15,12 @@ namespace LostAlphaConfigurator.Views.Windows
          this.DataContext = p_settingsWindowModel;
       }
       #endregion
+
+      #region Event Handlers
+      private void OkButton_Click(object p_sender, RoutedEventArgs p_args)
+      {
+         this.DialogResult = true;
+      }
+      #endregion
    }
 }

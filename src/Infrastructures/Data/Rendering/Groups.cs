@@ -1,0 +1,10 @@
+namespace LostAlphaConfigurator.Infrastructures.Data.Rendering
+{
+    public enum Groups
+    {
+        General = 1,
+        Styling,
+        Optimization,
+        Advanced
+    }
+}

@@ -1,0 +1,9 @@
+namespace LostAlphaConfigurator.Infrastructures.UI
+{
+    public enum Theme
+    {
+        Blue,
+        Light,
+        Dark
+    }
+}
