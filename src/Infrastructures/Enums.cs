@@ -55,8 +55,7 @@ namespace LostAlphaConfigurator.Infrastructures
         AlifeChunkData = 0,
         SpawnChunkData = 1,
         ObjectChunkData = 2,
-        ScriptChunkData = 3,
-        RegistryChunkData = 4,
-        GameTimeChunkData = 5
+        GameTimeChunkData = 5,
+        RegistryChunkData = 9
     }
 }

@@ -649,8 +649,8 @@ namespace LostAlphaConfigurator.Models
             if (!await ConnectionHelper.CheckInternetAsync().ConfigureAwait(false))
             {
                 // Показать результат пользователю.
-                NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK,
-                    NotificationBox.MessageBoxImage.Error);
+                UiHelper.Execute(() => NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK,
+                    NotificationBox.MessageBoxImage.Error));
 
                 IsDownloading = false;
                 return;
@@ -720,8 +720,8 @@ namespace LostAlphaConfigurator.Models
             if (!await ConnectionHelper.CheckInternetAsync().ConfigureAwait(false))
             {
                 // Показать результат пользователю.
-                NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK,
-                    NotificationBox.MessageBoxImage.Error);
+                UiHelper.Execute(() => NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK,
+                    NotificationBox.MessageBoxImage.Error));
 
                 IsDownloading = false;
                 return;

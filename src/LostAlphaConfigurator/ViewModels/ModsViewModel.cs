@@ -430,7 +430,7 @@ namespace LostAlphaConfigurator.ViewModels
                         var l_modIniReader = new IniReader(l_modLocalFile);
                         await l_modIniReader.ReadAsync().ConfigureAwait(false);
 
-                        l_modIniReader.GetSections().AsParallel().ForAll(async p_section =>
+                        Task.WaitAll(l_modIniReader.GetSections().AsParallel().Select(async p_section =>
                         {
                             var l_localVersion = double.NaN;
                             var l_localIniFile = Path.Combine(PathHelper.ModsFolder, $"{p_section}.ini");
@@ -486,7 +486,7 @@ namespace LostAlphaConfigurator.ViewModels
                                             l_files.Length > 0 && l_files.All(p_f => !Path.GetExtension(p_f).Contains("~"))
                             };
                             l_mods.Add(l_mod);
-                        });
+                        }).ToArray());
                     }
                 }
             }
@@ -510,11 +510,11 @@ namespace LostAlphaConfigurator.ViewModels
 
             if (Directory.Exists(PathHelper.ModsFolder))
             {
-                Directory.GetFiles(PathHelper.ModsFolder, "*.*db?").
+                Task.WaitAll(Directory.GetFiles(PathHelper.ModsFolder, "*.*db?").
                     DistinctBy(Path.GetFileNameWithoutExtension).
                     Where(p_lm => l_mods.All(p_m => p_m.FileName != Path.GetFileNameWithoutExtension(p_lm))).
                     AsParallel().
-                    ForAll(async p_localMod =>
+                    Select(async p_localMod =>
                     {
                         var l_iniFile = Path.Combine(PathHelper.ModsFolder, $"{Path.GetFileNameWithoutExtension(p_localMod)}.ini");
                         if (File.Exists(l_iniFile))
@@ -554,7 +554,7 @@ namespace LostAlphaConfigurator.ViewModels
                             };
                             l_mods.Add(l_mod);
                         }
-                    });
+                    }).ToArray());
             }
 
             await UiHelper.ExecuteAsync(() => Mods = new ObservableCollection<ModInfo>(l_mods)).ConfigureAwait(false);
@@ -735,6 +735,7 @@ namespace LostAlphaConfigurator.ViewModels
                     MessageBoxButton.YesNo,
                     NotificationBox.MessageBoxImage.Info) == MessageBoxResult.No)
                 {
+                    p_modInfo.RaiseIsEnabled();
                     return;
                 }
             }

@@ -44,7 +44,7 @@ namespace LostAlphaConfigurator.Models.Update
 
             if (!await ConnectionHelper.CheckInternetAsync().ConfigureAwait(false))
             {
-                NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error);
+                UiHelper.Execute(() => NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error));
                 IsDownloading = false;
                 return;
             }
@@ -86,7 +86,7 @@ namespace LostAlphaConfigurator.Models.Update
 
             if (l_cloudHash != l_localHash)
             {
-                NotificationBox.Show(LocalizationHelper.GetLocalizationString("HashMismatch"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error);
+                UiHelper.Execute(() => NotificationBox.Show(LocalizationHelper.GetLocalizationString("HashMismatch"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error));
                 LogFactory.Log("Hash mismatch...", LogLevel.Error);
                 IsDownloaded = false;
             }

@@ -53,7 +53,7 @@ namespace LostAlphaConfigurator.Models.Update
 
             if (!await ConnectionHelper.CheckInternetAsync().ConfigureAwait(false))
             {
-                NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error);
+                UiHelper.Execute(() => NotificationBox.Show(LocalizationHelper.GetLocalizationString("ModsTab.NoInternet"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error));
                 IsDownloading = false;
                 return;
             }
@@ -112,7 +112,7 @@ namespace LostAlphaConfigurator.Models.Update
 
             if (l_cloudHash != l_localHash)
             {
-                NotificationBox.Show(LocalizationHelper.GetLocalizationString("HashMismatch"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error);
+                UiHelper.Execute(() => NotificationBox.Show(LocalizationHelper.GetLocalizationString("HashMismatch"), "Lost Alpha Configurator", MessageBoxButton.OK, NotificationBox.MessageBoxImage.Error));
                 LogFactory.Log("Hash mismatch...", LogLevel.Error);
                 IsDownloaded = false;
             }
@@ -143,7 +143,7 @@ namespace LostAlphaConfigurator.Models.Update
                 EnableRaisingEvents = true
             };
 
-            l_process.Exited += (p_sender, p_args) =>
+            l_process.Exited += (p_sender, p_args) => UiHelper.Execute(() =>
             {
                 if (l_process.ExitCode == 0) //Process was closed succesfully.
                 {
@@ -161,7 +161,7 @@ namespace LostAlphaConfigurator.Models.Update
                 }
 
                 l_process.Dispose(); //Dispose no longer needed process.
-            };
+            });
 
             l_process.Start(); //Start process here.
         }
