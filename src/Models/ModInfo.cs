@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -52,7 +53,7 @@ namespace LostAlphaConfigurator.Models
         /// <summary>
         ///     Файлы скачиваемого мода по файлу за запись.
         /// </summary>
-        private Dictionary<string, int> m_downloads;
+        private ConcurrentDictionary<string, int> m_downloads;
 
         /// <summary>
         ///     Процессы скачивания.
@@ -391,7 +392,7 @@ namespace LostAlphaConfigurator.Models
             IsDownloading = false;
             DownloadingComplete = 0;
             m_downloadFilesCount = 0;
-            m_downloads = new Dictionary<string, int>(0);
+            m_downloads = new ConcurrentDictionary<string, int>();
         }
 
         /// <summary>
@@ -591,7 +592,7 @@ namespace LostAlphaConfigurator.Models
 
             // Проверить, есть ли конфликтующие моды.
             IEnumerable<ModInfo> infos = enableMods.Concat(new List<ModInfo> {this});
-            List<ModInfo> conflictMods = infos.SelectMany(p_m => p_m.ConflictMods)
+            List<ModInfo> conflictMods = infos.SelectMany(p_m => p_m.ConflictMods ?? new string[0])
                 .Select(p_cm => IoC.ModsViewModel.Mods.FirstOrDefault(p_m => p_m.FileName == p_cm))
                 .Where(p_m => p_m != null && p_m.IsEnabled && p_m.IsLocal).ToList();
 
@@ -666,7 +667,7 @@ namespace LostAlphaConfigurator.Models
             }
 
             m_downloadsClient = new List<WebClient>();
-            m_downloads = new Dictionary<string, int>();
+            m_downloads = new ConcurrentDictionary<string, int>();
 
             // Начать процесс скачивания новых модов.
             foreach (Content l_content in cloudFiles.Where(p_m => Path.GetExtension(p_m.Name)?.Contains("db") ?? false))
@@ -685,11 +686,11 @@ namespace LostAlphaConfigurator.Models
                     }
                 }
 
-                m_downloads.Add(l_content.Name + ".tmp", 0);
-
                 string name = Path.GetFileNameWithoutExtension(l_content.Name);
                 string extension = Path.GetExtension(l_content.Name)?.Replace(".", IsEnabled ? "." : ".~");
                 string path = Path.Combine(PathHelper.ModsFolder, name + extension + ".tmp");
+
+                m_downloads.TryAdd(name + extension + ".tmp", 0);
 
                 WebClient client = new WebClient();
                 client.DownloadFileCompleted += WebClient_DownloadFileCompleted;
@@ -737,7 +738,7 @@ namespace LostAlphaConfigurator.Models
             }
 
             m_downloadsClient = new List<WebClient>();
-            m_downloads = new Dictionary<string, int>();
+            m_downloads = new ConcurrentDictionary<string, int>();
 
             // Начать процесс скачивания новых модов.
             foreach (Content l_content in files.Where(p_m => Path.GetExtension(p_m.Name)?.Contains("db") ?? false))
@@ -774,7 +775,7 @@ namespace LostAlphaConfigurator.Models
                 }
 
                 CanCancel = true;
-                m_downloads.Add(l_filename, 0);
+                m_downloads.TryAdd(l_filename, 0);
                 WebClient client = new WebClient();
                 client.DownloadFileCompleted += WebClient_UpdateFileCompleted;
                 client.DownloadProgressChanged += WebClient_UpdateProgressChanged;
@@ -797,9 +798,9 @@ namespace LostAlphaConfigurator.Models
         /// <param name="p_e">Аргументы.</param>
         private async void WebClient_DownloadFileCompleted(object p_sender, AsyncCompletedEventArgs p_e)
         {
-            if (p_e.Cancelled || !IsDownloading)
+            if (p_e.Cancelled || p_e.Error != null || !IsDownloading)
             {
-                m_downloads.Remove(p_e.UserState.ToString());
+                m_downloads.TryRemove(p_e.UserState.ToString(), out _);
                 File.Delete(Path.Combine(PathHelper.ModsFolder, p_e.UserState.ToString()));
                 return;
             }
@@ -807,7 +808,7 @@ namespace LostAlphaConfigurator.Models
             m_downloads[p_e.UserState.ToString()] = 100;
 
             // Проверить хэш.
-            string l_remoteHash = (await PCloud.GetFileHashAsync("/" + Path.GetFileNameWithoutExtension(p_e.UserState.ToString()), Key)
+            string l_remoteHash = (await PCloud.GetFileHashAsync("/" + Path.GetFileNameWithoutExtension(p_e.UserState.ToString()).Replace("~", ""), Key)
                 .ConfigureAwait(false)).Md5;
             string l_localHash = await HashHelper.GetFileHashAsync(Path.Combine(PathHelper.ModsFolder, p_e.UserState.ToString()))
                 .ConfigureAwait(false);
@@ -858,7 +859,7 @@ namespace LostAlphaConfigurator.Models
 
             DownloadingComplete = 0;
             m_downloadFilesCount = 0;
-            m_downloads = new Dictionary<string, int>(0);
+            m_downloads = new ConcurrentDictionary<string, int>();
         }
 
         /// <summary>
@@ -879,9 +880,9 @@ namespace LostAlphaConfigurator.Models
         /// <param name="p_e">Аргументы.</param>
         private async void WebClient_UpdateFileCompleted(object p_sender, AsyncCompletedEventArgs p_e)
         {
-            if (p_e.Cancelled || !IsDownloading)
+            if (p_e.Cancelled || p_e.Error != null || !IsDownloading)
             {
-                m_downloads.Remove(p_e.UserState.ToString());
+                m_downloads.TryRemove(p_e.UserState.ToString(), out _);
                 File.Delete(Path.Combine(PathHelper.Cache, p_e.UserState.ToString()));
                 return;
             }
@@ -956,7 +957,7 @@ namespace LostAlphaConfigurator.Models
 
             DownloadingComplete = 0;
             m_downloadFilesCount = 0;
-            m_downloads = new Dictionary<string, int>(0);
+            m_downloads = new ConcurrentDictionary<string, int>();
         }
 
         /// <summary>

@@ -241,14 +241,14 @@ namespace LostAlphaConfigurator.ViewModels
 
         public async void Refresh()
         {
-            if ((SaveGames?.Count ?? 0) == 0)
+            if (SaveGames == null)
             {
                 return;
             }
 
             if ((m_savedForUpdate?.Count ?? 0) > 0)
             {
-                (await Task.WhenAll(m_savedForUpdate.Select(ReadSave)).ConfigureAwait(false)).AsParallel().ForAll(p_saveGame =>
+                (await Task.WhenAll(m_savedForUpdate.Select(ReadSave)).ConfigureAwait(false)).Where(p_save => p_save != null).AsParallel().ForAll(p_saveGame =>
                 {
                     UiHelper.Execute(() =>
                     {
@@ -267,7 +267,8 @@ namespace LostAlphaConfigurator.ViewModels
                     });
                 });
 
-                UiHelper.Execute(() => SaveGames.OrderByDescending(p_s => p_s.Date));
+                UiHelper.Execute(() => SaveGames = new ObservableCollection<SaveGame>(SaveGames.OrderByDescending(p_s => p_s.Date)));
+                NoSaves = SaveGames.Count == 0;
 
                 m_savedForUpdate.Clear();
             }
@@ -310,7 +311,7 @@ namespace LostAlphaConfigurator.ViewModels
             {
                 using (var l_discordRpcFile = new FileStream("discord-rpc.dll", FileMode.Create))
                 {
-                    l_client.GetStreamAsync($"http://{l_link.Hosts[0]}{l_link.Path}").GetAwaiter().GetResult().CopyTo(l_discordRpcFile);
+                    l_client.GetStreamAsync($"https://{l_link.Hosts[0]}{l_link.Path}").GetAwaiter().GetResult().CopyTo(l_discordRpcFile);
                 }
             }
 
@@ -581,7 +582,7 @@ namespace LostAlphaConfigurator.ViewModels
             var l_watcher = new FileSystemWatcher
             {
                 Path = PathHelper.SavedGamesFolder,
-                NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.CreationTime
+                NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.FileName
             };
 
             l_watcher.Created += (p_sender, p_args) => m_savedForUpdate.Add(p_args.FullPath);

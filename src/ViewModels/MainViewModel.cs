@@ -303,54 +303,61 @@ namespace LostAlphaConfigurator.ViewModels
                     return;
                 }
 
-                using (HttpClient l_client = new HttpClient())
-                { 
-                    Version l_gameConfigVersion = new Version(0, 0, 0, 0);
+                try
+                {
+                    using (HttpClient l_client = new HttpClient())
+                    { 
+                        Version l_gameConfigVersion = new Version(0, 0, 0, 0);
 
-                    if (File.Exists("Game.ini"))
-                    {
-                        IniReader l_iniReader = new IniReader("Game.ini");
-                        await l_iniReader.ReadAsync()
-                            .ConfigureAwait(false);
-
-                        if (l_iniReader.Contain("Info", "Version"))
+                        if (File.Exists("Game.ini"))
                         {
-                            l_gameConfigVersion = Version.Parse(l_iniReader.GetValue("Info", "Version"));
+                            IniReader l_iniReader = new IniReader("Game.ini");
+                            await l_iniReader.ReadAsync()
+                                .ConfigureAwait(false);
+
+                            if (l_iniReader.Contain("Info", "Version"))
+                            {
+                                l_gameConfigVersion = Version.Parse(l_iniReader.GetValue("Info", "Version"));
+                            }
+                        }
+
+                        if (l_gameConfigVersion < l_updateInfo.GameConfigVersion)
+                        {
+                            FileLinkModel l_fileInfo = await Cloud.PCloud.GetFileLinkAsync("/Game.ini")
+                                .ConfigureAwait(false);
+                            string l_gameConfigData = await l_client.GetStringAsync($"https://{l_fileInfo.Hosts[0]}{l_fileInfo.Path}")
+                                .ConfigureAwait(false);
+
+                            File.WriteAllText("Game.ini", l_gameConfigData);
+                        }
+
+                        Version l_graphicsConfigVersion = new Version(0, 0, 0, 0);
+                        if (File.Exists("Graphics.ini"))
+                        {
+                            IniReader l_iniReader = new IniReader("Graphics.ini");
+                            await l_iniReader.ReadAsync()
+                                .ConfigureAwait(false);
+
+                            if (l_iniReader.Contain("Info", "Version"))
+                            {
+                                l_graphicsConfigVersion = Version.Parse(l_iniReader.GetValue("Info", "Version"));
+                            }
+                        }
+
+                        if (l_graphicsConfigVersion < l_updateInfo.GraphicsConfigVersion)
+                        {
+                            FileLinkModel l_fileInfo = await Cloud.PCloud.GetFileLinkAsync("/Graphics.ini")
+                                .ConfigureAwait(false);
+                            string l_graphicsConfigData = await l_client.GetStringAsync($"https://{l_fileInfo.Hosts[0]}{l_fileInfo.Path}")
+                                .ConfigureAwait(false);
+
+                            File.WriteAllText("Graphics.ini", l_graphicsConfigData);
                         }
                     }
-
-                    if (l_gameConfigVersion < l_updateInfo.GameConfigVersion)
-                    {
-                        FileLinkModel l_fileInfo = await Cloud.PCloud.GetFileLinkAsync("/Game.ini")
-                            .ConfigureAwait(false);
-                        string l_gameConfigData = await l_client.GetStringAsync($"https://{l_fileInfo.Hosts[0]}{l_fileInfo.Path}")
-                            .ConfigureAwait(false);
-
-                        File.WriteAllText("Game.ini", l_gameConfigData);
-                    }
-
-                    Version l_graphicsConfigVersion = new Version(0, 0, 0, 0);
-                    if (File.Exists("Graphics.ini"))
-                    {
-                        IniReader l_iniReader = new IniReader("Graphics.ini");
-                        await l_iniReader.ReadAsync()
-                            .ConfigureAwait(false);
-
-                        if (l_iniReader.Contain("Info", "Version"))
-                        {
-                            l_graphicsConfigVersion = Version.Parse(l_iniReader.GetValue("Info", "Version"));
-                        }
-                    }
-
-                    if (l_graphicsConfigVersion < l_updateInfo.GraphicsConfigVersion)
-                    {
-                        FileLinkModel l_fileInfo = await Cloud.PCloud.GetFileLinkAsync("/Graphics.ini")
-                            .ConfigureAwait(false);
-                        string l_graphicsConfigData = await l_client.GetStringAsync($"https://{l_fileInfo.Hosts[0]}{l_fileInfo.Path}")
-                            .ConfigureAwait(false);
-
-                        File.WriteAllText("Graphics.ini", l_graphicsConfigData);
-                    }
+                }
+                catch (Exception l_exception)
+                {
+                    IoC.LogFactory.Log($"Cannot update the settings files: {l_exception.Message}", LogLevel.Warning, nameof(CheckUpdate));
                 }
 
                 if (Assembly.GetExecutingAssembly().GetName().Version < l_updateInfo.ConfiguratorVersion)

@@ -25,16 +25,18 @@ namespace LostAlphaConfigurator.Tests
         }
 
         [Fact]
-        public void Read_ReadsTheModSection_AndKeepsEqualsInValues()
+        public void Read_ReadsEverySection_AndKeepsEqualsInValues()
         {
             using (var l_game = new TestGame())
             {
-                var l_reader = new IniReader(l_game.Write("mod.ini", "[Mod]\nName=a=b\nVersion=1.5\n"));
+                var l_reader = new IniReader(l_game.Write("mod.ini", "[Mod]\nName=a=b\nVersion=1.5\n\n[Extra]\nId=7\n"));
 
                 l_reader.Read();
 
+                Assert.Equal(new[] { "Mod", "Extra" }, l_reader.GetSections());
                 Assert.Equal(new[] { "Name", "Version" }, l_reader.GetKeys("Mod"));
                 Assert.Equal("a=b", l_reader.GetValue("Mod", "Name"));
+                Assert.Equal("7", l_reader.GetValue("Extra", "Id"));
             }
         }
 

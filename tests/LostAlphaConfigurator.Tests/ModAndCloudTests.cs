@@ -51,7 +51,7 @@ namespace LostAlphaConfigurator.Tests
                 "{\"result\": 0, \"path\": \"/cBZ1a/mods.ini\", \"hosts\": [\"c1.pcloud.com\", \"c2.pcloud.com\"], \"size\": 120, \"hash\": \"42\"}");
             var l_denied = JsonHelper.Deserialize<FileLinkModel>("{\"result\": 2000, \"error\": \"Log in failed.\"}");
             var l_folder = JsonHelper.Deserialize<ListFolderModel>(
-                "{\"result\": 0, \"metadata\": {\"contents\": [{\"name\": \"mod_a.db0\", \"path\": \"/mod_a.db0\"}, {\"name\": \"mod_a.ini\", \"path\": \"/mod_a.ini\"}]}}");
+                "{\"result\": 0, \"metadata\": {\"contents\": [{\"name\": \"mod_a.db0\", \"path\": \"/mod_a.db0\", \"size\": 2048}, {\"name\": \"mod_a.ini\", \"path\": \"/mod_a.ini\"}]}}");
             var l_hash = JsonHelper.Deserialize<FileHashModel>("{\"result\": 0, \"md5\": \"900150983cd24fb0d6963f7d28e17f72\", \"sha1\": \"a9\"}");
 
             Assert.True(l_link.IsSuccessful);
@@ -60,6 +60,7 @@ namespace LostAlphaConfigurator.Tests
             Assert.Equal(2000, l_denied.Result);
             Assert.False(l_denied.IsSuccessful);
             Assert.Equal(new[] { "/mod_a.db0", "/mod_a.ini" }, l_folder.Metadata.Contents.Select(p_c => p_c.Path));
+            Assert.Equal(2048, l_folder.Metadata.Contents[0].Size);
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", l_hash.Md5);
         }
 

@@ -184,6 +184,12 @@ namespace LostAlphaConfigurator.Readers
                                     l_months += 12;
                                     l_days = (l_ellipsedTime - 334);
                                 }
+                                else
+                                {
+                                    l_years--;
+                                    l_months += 12;
+                                    l_days = 31;
+                                }
 
                                 l_binaryReader.ReadInt64();
                                 l_binaryReader.ReadInt64();
@@ -379,6 +385,12 @@ namespace LostAlphaConfigurator.Readers
                                 {
                                     l_months += 12;
                                     l_days = (l_ellipsedTime - 334);
+                                }
+                                else
+                                {
+                                    l_years--;
+                                    l_months += 12;
+                                    l_days = 31;
                                 }
 
                                 l_binaryReader.ReadInt64();

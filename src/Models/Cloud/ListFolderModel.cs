@@ -31,7 +31,7 @@ namespace LostAlphaConfigurator.Models.Cloud
         [DataMember(Name = "path")]
         public string Path { get; set; }
 
-        [DataMember(Name = "size {")]
+        [DataMember(Name = "size")]
         public int Size { get; set; }
     }
 }

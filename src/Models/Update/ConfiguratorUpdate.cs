@@ -80,6 +80,14 @@ namespace LostAlphaConfigurator.Models.Update
 
         private async void WebClient_DownloadFileCompleted(object p_sender, AsyncCompletedEventArgs p_e)
         {
+            if (p_e.Cancelled || p_e.Error != null)
+            {
+                File.Delete(Path.Combine(PathHelper.Cache, UpdateFileName));
+                DownloadedPercent = 0;
+                IsDownloading = false;
+                return;
+            }
+
             var l_fileHash = await PCloud.GetFileHashAsync($"/{UpdateFileName}", PCloud.DefaultKey).ConfigureAwait(false);
             var l_cloudHash = l_fileHash.Md5.ToLowerInvariant();
             var l_localHash = await HashHelper.GetFileHashAsync(Path.Combine(PathHelper.Cache, UpdateFileName)).ConfigureAwait(false);

@@ -161,22 +161,29 @@ namespace LostAlphaConfigurator.Readers
 
             using (var l_reader = new StreamReader(m_filename, Encoding.UTF8))
             {
+                string l_line = null;
+
                 while (!l_reader.EndOfStream)
                 {
-                    string l_line = l_reader.ReadLine();
+                    l_line = l_line?.StartsWith("[") == true ? l_line : l_reader.ReadLine();
                     if (l_line == null || !l_line.StartsWith("["))
                     {
                         continue;
                     }
 
                     var l_sectionValue = new Dictionary<string, string>();
+                    string l_value;
 
                     while (true)
                     {
-                        string l_value = l_reader.ReadLine();
+                        l_value = l_reader.ReadLine();
 
                         if (!string.IsNullOrWhiteSpace(l_value))
                         {
+                            if (l_value.StartsWith("["))
+                            {
+                                break;
+                            }
                             if (l_value.IndexOf("=", StringComparison.Ordinal) == -1)
                             {
                                 throw new FileFormatException(new Uri(m_filename));
@@ -186,13 +193,14 @@ namespace LostAlphaConfigurator.Readers
                             l_sectionValue.Add(l_values[0], string.Join("=", l_values.Skip(1)));
                         }
 
-                        if (l_reader.EndOfStream && !(l_value?.StartsWith("[") ?? true))
+                        if (l_reader.EndOfStream)
                         {
                             break;
                         }
                     }
 
                     m_data.Add(l_line.Substring(1, l_line.Length - 2), l_sectionValue);
+                    l_line = l_value;
                 }
             }
         }
