@@ -1,4 +1,4 @@
-// Stand-in for the DryIoc types that src/LostAlphaConfigurator.Main/DryIoc/DryIoc.cs names and the ImTools package
+// Stand-in for the DryIoc types that src/DryIoc/DryIoc.cs names and the ImTools package
 // does not hold. They are empty declarations: nothing in the program calls them.
 namespace DryIoc
 {
