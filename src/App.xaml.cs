@@ -37,8 +37,8 @@ namespace LostAlphaConfigurator
 
             IoC.Setup();
             IoC.LaunchConfigViewModel.DeveloperArg = p_args.Args.Contains("-developer");
-            IoC.ModsViewModel.EnabledChannels = File.Exists(PathHelper.DisabledChannels)
-                ? File.ReadAllLines(PathHelper.DisabledChannels).Where(p_line => !string.IsNullOrWhiteSpace(p_line)).Select(int.Parse).ToList()
+            IoC.ModsViewModel.EnabledChannels = File.Exists(PathHelper.EnabledChannels)
+                ? File.ReadAllLines(PathHelper.EnabledChannels).Where(p_line => !string.IsNullOrWhiteSpace(p_line)).Select(int.Parse).ToList()
                 : new List<int>();
             IoC.MainViewModel.Language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? Language.Russian : Language.English;
 
@@ -54,7 +54,7 @@ namespace LostAlphaConfigurator
         {
             if (IoC.ModsViewModel?.EnabledChannels != null)
             {
-                File.WriteAllLines(PathHelper.DisabledChannels, IoC.ModsViewModel.EnabledChannels.Select(p_id => p_id.ToString()));
+                File.WriteAllLines(PathHelper.EnabledChannels, IoC.ModsViewModel.EnabledChannels.Select(p_id => p_id.ToString()));
             }
 
             base.OnExit(p_args);

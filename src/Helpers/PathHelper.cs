@@ -9,7 +9,7 @@ namespace LostAlphaConfigurator.Helpers {
 		public static string AppDataFolder { get { return CreateIfNotExist(Path.Combine(GamePath, "appdata")); } }
 		public static string Cache { get { return CreateIfNotExist(Path.Combine(ConfiguratorCommonData, "Cache")); } }
 		public static string Channels { get { return Path.Combine(Cache, "Channels.ini"); } }
-		public static string DisabledChannels { get { return Path.Combine(Cache, "EnabledChannels.ini"); } }
+		public static string EnabledChannels { get { return Path.Combine(Cache, "EnabledChannels.ini"); } }
 		public static string UserChannels { get { return Path.Combine(Cache, "UserChannels.ini"); } }
 		public static string CommonApplicationData { get { return Portable ? GamePath : Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData); } }
 		public static string ConfiguratorCommonData { get { return CreateIfNotExist(Path.Combine(CommonApplicationData, "Lost Alpha Configurator")); } }
