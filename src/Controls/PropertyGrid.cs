@@ -102,7 +102,7 @@ namespace LostAlphaConfigurator.Controls {
 			NameColumnWidth = Math.Min(Math.Max(ActualWidth * 0.1, NameColumnWidth + p_e.HorizontalChange), ActualWidth * 0.9);
 		}
 
-		private void DragThumbOnMouseLeftButtonDown(object p_sender, MouseButtonEventArgs p_e) {
+		private void DragThumbOnMouseDoubleClick(object p_sender, MouseButtonEventArgs p_e) {
 			NameColumnWidth = 300.0;
 		}
 
@@ -158,14 +158,14 @@ namespace LostAlphaConfigurator.Controls {
 
 			if (m_dragThumb != null) {
 				m_dragThumb.DragDelta -= DragThumbDragDelta;
-				m_dragThumb.MouseDoubleClick -= DragThumbOnMouseLeftButtonDown;
+				m_dragThumb.MouseDoubleClick -= DragThumbOnMouseDoubleClick;
 			}
 
 			m_dragThumb = (Thumb)GetTemplateChild("PART_DragThumb");
 
 			if (m_dragThumb != null) {
 				m_dragThumb.DragDelta += DragThumbDragDelta;
-				m_dragThumb.MouseDoubleClick += DragThumbOnMouseLeftButtonDown;
+				m_dragThumb.MouseDoubleClick += DragThumbOnMouseDoubleClick;
 			}
 		}
 
