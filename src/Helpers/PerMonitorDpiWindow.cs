@@ -16,17 +16,17 @@ namespace LostAlphaConfigurator.Helpers {
 		public double ScaleFactor { get; private set; }
 		public double WpfDpi { get; private set; }
 
-		private readonly Window m_mWindow;
+		private readonly Window m_window;
 		private HwndSource m_source;
 
 		public PerMonitorDpiWindow(Window p_window, bool p_clearTypeHack = true) {
-			m_mWindow     = p_window;
+			m_window      = p_window;
 			ClearTypeHack = p_clearTypeHack;
 			ScaleFactor   = 1d;
 
-			m_mWindow.StateChanged      += OnStateChanged;
-			m_mWindow.SourceInitialized += OnSourceInitialized;
-			m_mWindow.Initialized       += OnInitialized;
+			m_window.StateChanged      += OnStateChanged;
+			m_window.SourceInitialized += OnSourceInitialized;
+			m_window.Initialized       += OnInitialized;
 		}
 
 		public static PerMonitorDpiWindow ApplyToWindow(Window p_window) {
@@ -34,10 +34,10 @@ namespace LostAlphaConfigurator.Helpers {
 		}
 
 		protected void AdjustBorderForMaximized() {
-			if (m_mWindow.WindowState == WindowState.Maximized)
-				m_mWindow.BorderThickness = new Thickness(7d);
+			if (m_window.WindowState == WindowState.Maximized)
+				m_window.BorderThickness = new Thickness(7d);
 			else
-				m_mWindow.BorderThickness = new Thickness(0d);
+				m_window.BorderThickness = new Thickness(0d);
 		}
 
 		private IntPtr HandleMessages(IntPtr p_hwnd, int p_msg, IntPtr p_wParam, IntPtr p_lParam, ref bool p_handled) {
@@ -72,9 +72,9 @@ namespace LostAlphaConfigurator.Helpers {
 			ScaleFactor = Math.Max(1, CurrentDpi / WpfDpi);
 
 			if (ScaleFactor > 1 || WpfDpi > 96)
-				TextOptions.SetTextFormattingMode(m_mWindow, TextFormattingMode.Ideal);
+				TextOptions.SetTextFormattingMode(m_window, TextFormattingMode.Ideal);
 			else
-				TextOptions.SetTextFormattingMode(m_mWindow, TextFormattingMode.Display);
+				TextOptions.SetTextFormattingMode(m_window, TextFormattingMode.Display);
 
 			AdjustBorderForMaximized();
 		}
@@ -97,14 +97,14 @@ namespace LostAlphaConfigurator.Helpers {
 		}
 
 		private void SetupWindowHandle() {
-			var l_handle = new WindowInteropHelper(m_mWindow).Handle;
+			var l_handle = new WindowInteropHelper(m_window).Handle;
 			m_source = HwndSource.FromHwnd(l_handle);
 
 			m_source?.AddHook(HandleMessages);
 
 			if (m_source?.CompositionTarget != null) {
 				const double l_dpi = 96;
-				WpfDpi = (l_dpi * m_source?.CompositionTarget.TransformToDevice.M11).Value;
+				WpfDpi = l_dpi * m_source.CompositionTarget.TransformToDevice.M11;
 			}
 
 			CurrentDpi = NativeMethods.GetDpiForHwnd(m_source?.Handle ?? IntPtr.Zero);
