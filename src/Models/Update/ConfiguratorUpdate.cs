@@ -111,8 +111,8 @@ namespace LostAlphaConfigurator.Models.Update
         {
             var l_path = Path.Combine(PathHelper.Cache, UpdateFileName);
             var l_process = Process.GetCurrentProcess();
-            var l_mod = l_process.MainModule?.FileName;
-            var l_bak = l_mod + ".bak";
+            var l_exePath = l_process.MainModule?.FileName;
+            var l_bak = l_exePath + ".bak";
 
             LogFactory.Log($"Renaming running process to '{l_bak}'.");
 
@@ -121,17 +121,17 @@ namespace LostAlphaConfigurator.Models.Update
                 File.Delete(l_bak);
             }
 
-            File.Move(l_mod, l_bak);
+            File.Move(l_exePath, l_bak);
 
             //We need to remove current
-            if (l_mod != null)
+            if (l_exePath != null)
             {
-                File.Delete(l_mod);
-                File.Move(l_path, l_mod);
+                File.Delete(l_exePath);
+                File.Move(l_path, l_exePath);
                 App.Mutex.ReleaseMutex();
                 LogFactory.Log("Spawning new process.");
 
-                var l_newProcess = Process.Start(l_mod, LaunchConfigViewModel.DeveloperArg ? "-developer" : string.Empty);
+                var l_newProcess = Process.Start(l_exePath, LaunchConfigViewModel.DeveloperArg ? "-developer" : string.Empty);
                 LogFactory.Log($"New process ID is {l_newProcess?.Id}");
 
                 LogFactory.Log($"Closing old running process {l_process.Id}.");
