@@ -206,10 +206,10 @@ namespace LostAlphaConfigurator.ViewModels
                 var l_extendedWeatherFile = Path.Combine(PathHelper.ModsFolder, "mod_extended_weather.ini");
                 if (File.Exists(l_extendedWeatherFile))
                 {
-                    var l_mostExtendedWeather = new IniReader(l_extendedWeatherFile);
-                    await l_mostExtendedWeather.ReadAsync();
-                    l_mostExtendedWeather.SetValue("Mod", "Required", "mod_dark_nights");
-                    await l_mostExtendedWeather.SaveAsync();
+                    var l_extendedWeatherReader = new IniReader(l_extendedWeatherFile);
+                    await l_extendedWeatherReader.ReadAsync();
+                    l_extendedWeatherReader.SetValue("Mod", "Required", "mod_dark_nights");
+                    await l_extendedWeatherReader.SaveAsync();
                 }
             }
 
@@ -741,7 +741,7 @@ namespace LostAlphaConfigurator.ViewModels
             }
 
             var l_disabledModsForEnable = new List<ModInfo>();
-            var l_modsForEnable = new List<ModInfo>();
+            var l_dependentMods = new List<ModInfo>();
             var l_modsForDisable = new List<ModInfo>();
 
             if (!p_modInfo.IsEnabled)
@@ -831,15 +831,15 @@ namespace LostAlphaConfigurator.ViewModels
 
             if (p_modInfo.IsEnabled)
             {
-                l_modsForEnable = Mods.
+                l_dependentMods = Mods.
                     Where(p_m => p_m.RequiredMods?.Any(p_r => p_r == p_modInfo.FileName) == true && p_m.IsEnabled).
                     ToList();
 
-                if (l_modsForEnable.Any())
+                if (l_dependentMods.Any())
                 {
                     var l_message = new StringBuilder();
                     l_message.AppendLine(LocalizationHelper.GetLocalizationString("ModsTab.ModFollowing"));
-                    l_modsForEnable.ForEach(p_cm => l_message.AppendLine(p_cm.Name));
+                    l_dependentMods.ForEach(p_cm => l_message.AppendLine(p_cm.Name));
                     l_message.AppendLine(LocalizationHelper.GetLocalizationString("ModsTab.ModFollowingDisabling"));
                     if (NotificationBox.Show(
                         l_message.ToString(),
@@ -877,7 +877,7 @@ namespace LostAlphaConfigurator.ViewModels
             }
 
             l_disabledModsForEnable.AddRange(l_modsForDisable);
-            l_disabledModsForEnable.AddRange(l_modsForEnable);
+            l_disabledModsForEnable.AddRange(l_dependentMods);
 
             IsBusy = true;
             foreach (var l_file in from l_modInfo in l_disabledModsForEnable
