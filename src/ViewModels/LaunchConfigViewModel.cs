@@ -431,14 +431,14 @@ namespace LostAlphaConfigurator.ViewModels
                 return;
             }
 
-            var l_final = string.Join(" ", l_array.Skip(1));
+            var l_arguments = string.Join(" ", l_array.Skip(1));
             Process l_game = new Process
             {
                 StartInfo =
                 {
                     FileName = Path.Combine(PathHelper.GamePath, "bins", "bins_mixed", l_cleanArg),
                     WorkingDirectory = PathHelper.GamePath,
-                    Arguments = l_final.Trim(),
+                    Arguments = l_arguments.Trim(),
                     UseShellExecute = true,
                     Verb = "runas"
                 }
