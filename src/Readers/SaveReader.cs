@@ -522,7 +522,7 @@ namespace LostAlphaConfigurator.Readers
             {
                 p_levelName = "la13u_warlab";
             }
-            else if (p_graphId >= 2295 && p_graphId <= 2997)
+            else if (p_graphId >= 2995 && p_graphId <= 2997)
             {
                 p_levelName = "la13u_oso";
             }
