@@ -97,92 +97,92 @@ namespace LostAlphaConfigurator.Readers
                             break;
                         case ChunkData.GameTimeChunkData:
                             {
-                                var l_ellipsedTime = l_binaryReader.ReadInt64()
+                                var l_elapsedTime = l_binaryReader.ReadInt64()
                                     / 1000;
 
-                                var l_seconds = l_ellipsedTime % 60;
+                                var l_seconds = l_elapsedTime % 60;
 
-                                l_ellipsedTime = l_ellipsedTime / 60;
-                                var l_minutes = l_ellipsedTime % 60;
+                                l_elapsedTime = l_elapsedTime / 60;
+                                var l_minutes = l_elapsedTime % 60;
 
-                                l_ellipsedTime = l_ellipsedTime / 60;
-                                var l_hours = l_ellipsedTime % 24;
+                                l_elapsedTime = l_elapsedTime / 60;
+                                var l_hours = l_elapsedTime % 24;
 
-                                l_ellipsedTime = l_ellipsedTime / 24;
-                                var l_years = l_ellipsedTime / 365;
+                                l_elapsedTime = l_elapsedTime / 24;
+                                var l_years = l_elapsedTime / 365;
 
-                                l_ellipsedTime = l_ellipsedTime % 365;
+                                l_elapsedTime = l_elapsedTime % 365;
                                 var l_months = 0;
                                 long l_days = 0;
 
-                                if (l_ellipsedTime > 0 && l_ellipsedTime <= 31)
+                                if (l_elapsedTime > 0 && l_elapsedTime <= 31)
                                 {
                                     l_months++;
-                                    l_days = l_ellipsedTime;
+                                    l_days = l_elapsedTime;
                                 }
-                                else if (l_ellipsedTime > 31 && l_ellipsedTime <= 59)
+                                else if (l_elapsedTime > 31 && l_elapsedTime <= 59)
                                 {
                                     l_months += 2;
-                                    l_days = (l_ellipsedTime - 31);
+                                    l_days = (l_elapsedTime - 31);
                                 }
-                                else if (l_ellipsedTime > 59
-                                    && l_ellipsedTime <= 90)
+                                else if (l_elapsedTime > 59
+                                    && l_elapsedTime <= 90)
                                 {
                                     l_months += 3;
-                                    l_days = (l_ellipsedTime - 59);
+                                    l_days = (l_elapsedTime - 59);
                                 }
-                                else if (l_ellipsedTime > 90
-                                    && l_ellipsedTime <= 120)
+                                else if (l_elapsedTime > 90
+                                    && l_elapsedTime <= 120)
                                 {
                                     l_months += 4;
-                                    l_days = (l_ellipsedTime - 90);
+                                    l_days = (l_elapsedTime - 90);
                                 }
-                                else if (l_ellipsedTime > 120
-                                    && l_ellipsedTime <= 151)
+                                else if (l_elapsedTime > 120
+                                    && l_elapsedTime <= 151)
                                 {
                                     l_months += 5;
-                                    l_days = (l_ellipsedTime - 120);
+                                    l_days = (l_elapsedTime - 120);
                                 }
-                                else if (l_ellipsedTime > 151
-                                    && l_ellipsedTime <= 181)
+                                else if (l_elapsedTime > 151
+                                    && l_elapsedTime <= 181)
                                 {
                                     l_months += 6;
-                                    l_days = (l_ellipsedTime - 151);
+                                    l_days = (l_elapsedTime - 151);
                                 }
-                                else if (l_ellipsedTime > 181
-                                    && l_ellipsedTime <= 212)
+                                else if (l_elapsedTime > 181
+                                    && l_elapsedTime <= 212)
                                 {
                                     l_months += 7;
-                                    l_days = (l_ellipsedTime - 181);
+                                    l_days = (l_elapsedTime - 181);
                                 }
-                                else if (l_ellipsedTime > 212
-                                    && l_ellipsedTime <= 243)
+                                else if (l_elapsedTime > 212
+                                    && l_elapsedTime <= 243)
                                 {
                                     l_months += 8;
-                                    l_days = (l_ellipsedTime - 212);
+                                    l_days = (l_elapsedTime - 212);
                                 }
-                                else if (l_ellipsedTime > 243
-                                    && l_ellipsedTime <= 273)
+                                else if (l_elapsedTime > 243
+                                    && l_elapsedTime <= 273)
                                 {
                                     l_months += 9;
-                                    l_days = (l_ellipsedTime - 243);
+                                    l_days = (l_elapsedTime - 243);
                                 }
-                                else if (l_ellipsedTime > 273
-                                    && l_ellipsedTime <= 304)
+                                else if (l_elapsedTime > 273
+                                    && l_elapsedTime <= 304)
                                 {
                                     l_months += 10;
-                                    l_days = (l_ellipsedTime - 273);
+                                    l_days = (l_elapsedTime - 273);
                                 }
-                                else if (l_ellipsedTime > 304
-                                    && l_ellipsedTime <= 334)
+                                else if (l_elapsedTime > 304
+                                    && l_elapsedTime <= 334)
                                 {
                                     l_months += 11;
-                                    l_days = (l_ellipsedTime - 304);
+                                    l_days = (l_elapsedTime - 304);
                                 }
-                                else if (l_ellipsedTime > 334)
+                                else if (l_elapsedTime > 334)
                                 {
                                     l_months += 12;
-                                    l_days = (l_ellipsedTime - 334);
+                                    l_days = (l_elapsedTime - 334);
                                 }
                                 else
                                 {
@@ -299,92 +299,92 @@ namespace LostAlphaConfigurator.Readers
                             break;
                         case ChunkData.GameTimeChunkData:
                             {
-                                var l_ellipsedTime = l_binaryReader.ReadInt64()
+                                var l_elapsedTime = l_binaryReader.ReadInt64()
                                     / 1000;
 
-                                var l_seconds = l_ellipsedTime % 60;
+                                var l_seconds = l_elapsedTime % 60;
 
-                                l_ellipsedTime = l_ellipsedTime / 60;
-                                var l_minutes = l_ellipsedTime % 60;
+                                l_elapsedTime = l_elapsedTime / 60;
+                                var l_minutes = l_elapsedTime % 60;
 
-                                l_ellipsedTime = l_ellipsedTime / 60;
-                                var l_hours = l_ellipsedTime % 24;
+                                l_elapsedTime = l_elapsedTime / 60;
+                                var l_hours = l_elapsedTime % 24;
 
-                                l_ellipsedTime = l_ellipsedTime / 24;
-                                var l_years = l_ellipsedTime / 365;
+                                l_elapsedTime = l_elapsedTime / 24;
+                                var l_years = l_elapsedTime / 365;
 
-                                l_ellipsedTime = l_ellipsedTime % 365;
+                                l_elapsedTime = l_elapsedTime % 365;
                                 var l_months = 0;
                                 long l_days = 0;
 
-                                if (l_ellipsedTime > 0 && l_ellipsedTime <= 31)
+                                if (l_elapsedTime > 0 && l_elapsedTime <= 31)
                                 {
                                     l_months++;
-                                    l_days = l_ellipsedTime;
+                                    l_days = l_elapsedTime;
                                 }
-                                else if (l_ellipsedTime > 31 && l_ellipsedTime <= 59)
+                                else if (l_elapsedTime > 31 && l_elapsedTime <= 59)
                                 {
                                     l_months += 2;
-                                    l_days = (l_ellipsedTime - 31);
+                                    l_days = (l_elapsedTime - 31);
                                 }
-                                else if (l_ellipsedTime > 59
-                                    && l_ellipsedTime <= 90)
+                                else if (l_elapsedTime > 59
+                                    && l_elapsedTime <= 90)
                                 {
                                     l_months += 3;
-                                    l_days = (l_ellipsedTime - 59);
+                                    l_days = (l_elapsedTime - 59);
                                 }
-                                else if (l_ellipsedTime > 90
-                                    && l_ellipsedTime <= 120)
+                                else if (l_elapsedTime > 90
+                                    && l_elapsedTime <= 120)
                                 {
                                     l_months += 4;
-                                    l_days = (l_ellipsedTime - 90);
+                                    l_days = (l_elapsedTime - 90);
                                 }
-                                else if (l_ellipsedTime > 120
-                                    && l_ellipsedTime <= 151)
+                                else if (l_elapsedTime > 120
+                                    && l_elapsedTime <= 151)
                                 {
                                     l_months += 5;
-                                    l_days = (l_ellipsedTime - 120);
+                                    l_days = (l_elapsedTime - 120);
                                 }
-                                else if (l_ellipsedTime > 151
-                                    && l_ellipsedTime <= 181)
+                                else if (l_elapsedTime > 151
+                                    && l_elapsedTime <= 181)
                                 {
                                     l_months += 6;
-                                    l_days = (l_ellipsedTime - 151);
+                                    l_days = (l_elapsedTime - 151);
                                 }
-                                else if (l_ellipsedTime > 181
-                                    && l_ellipsedTime <= 212)
+                                else if (l_elapsedTime > 181
+                                    && l_elapsedTime <= 212)
                                 {
                                     l_months += 7;
-                                    l_days = (l_ellipsedTime - 181);
+                                    l_days = (l_elapsedTime - 181);
                                 }
-                                else if (l_ellipsedTime > 212
-                                    && l_ellipsedTime <= 243)
+                                else if (l_elapsedTime > 212
+                                    && l_elapsedTime <= 243)
                                 {
                                     l_months += 8;
-                                    l_days = (l_ellipsedTime - 212);
+                                    l_days = (l_elapsedTime - 212);
                                 }
-                                else if (l_ellipsedTime > 243
-                                    && l_ellipsedTime <= 273)
+                                else if (l_elapsedTime > 243
+                                    && l_elapsedTime <= 273)
                                 {
                                     l_months += 9;
-                                    l_days = (l_ellipsedTime - 243);
+                                    l_days = (l_elapsedTime - 243);
                                 }
-                                else if (l_ellipsedTime > 273
-                                    && l_ellipsedTime <= 304)
+                                else if (l_elapsedTime > 273
+                                    && l_elapsedTime <= 304)
                                 {
                                     l_months += 10;
-                                    l_days = (l_ellipsedTime - 273);
+                                    l_days = (l_elapsedTime - 273);
                                 }
-                                else if (l_ellipsedTime > 304
-                                    && l_ellipsedTime <= 334)
+                                else if (l_elapsedTime > 304
+                                    && l_elapsedTime <= 334)
                                 {
                                     l_months += 11;
-                                    l_days = (l_ellipsedTime - 304);
+                                    l_days = (l_elapsedTime - 304);
                                 }
-                                else if (l_ellipsedTime > 334)
+                                else if (l_elapsedTime > 334)
                                 {
                                     l_months += 12;
-                                    l_days = (l_ellipsedTime - 334);
+                                    l_days = (l_elapsedTime - 334);
                                 }
                                 else
                                 {
