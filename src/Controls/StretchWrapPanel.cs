@@ -52,8 +52,8 @@ namespace LostAlphaConfigurator.Controls {
 		protected override Size MeasureOverride(Size p_constraint) {
 			var maxSize = new Size(0, 0);
 
-			var ceilingWidth = Math.Ceiling(p_constraint.Width / ItemWidth);
-			m_childSize = p_constraint.Width = p_constraint.Width / ceilingWidth;
+			var columnCount = Math.Ceiling(p_constraint.Width / ItemWidth);
+			m_childSize = p_constraint.Width = p_constraint.Width / columnCount;
 
 			foreach (UIElement item in Children) {
 				item.Measure(p_constraint);
@@ -62,7 +62,7 @@ namespace LostAlphaConfigurator.Controls {
 			}
 
 			maxSize.Width = double.IsPositiveInfinity(p_constraint.Width) ? maxSize.Width : p_constraint.Width;
-			maxSize.Height = Math.Ceiling(Children.Count / ceilingWidth) * ItemHeight;
+			maxSize.Height = Math.Ceiling(Children.Count / columnCount) * ItemHeight;
 
 			return maxSize;
 		}
