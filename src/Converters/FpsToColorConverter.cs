@@ -9,8 +9,8 @@ namespace LostAlphaConfigurator.Converters {
 			if (!(p_value is uint))
 				return None;
 
-			var l_constraint = (uint)p_value;
-			switch (l_constraint) {
+			var l_fpsImpact = (uint)p_value;
+			switch (l_fpsImpact) {
 				case 1:
 					return Low;
 				case 2:

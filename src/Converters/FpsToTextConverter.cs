@@ -8,8 +8,8 @@ namespace LostAlphaConfigurator.Converters {
 			if (!(p_value is uint))
 				return p_value;
 
-			var l_constraint = (uint)p_value;
-			switch (l_constraint) {
+			var l_fpsImpact = (uint)p_value;
+			switch (l_fpsImpact) {
 				case 0:
 					return LocalizationHelper.GetLocalizationString("GraphicsTab.ImpactOnFps.None");
 				case 1:
@@ -21,7 +21,7 @@ namespace LostAlphaConfigurator.Converters {
 				case 4:
 					return LocalizationHelper.GetLocalizationString("GraphicsTab.ImpactOnFps.VeryHigh");
 				default:
-					return l_constraint;
+					return l_fpsImpact;
 			}
 		}
 
