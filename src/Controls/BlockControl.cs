@@ -77,13 +77,13 @@ namespace LostAlphaConfigurator.Controls
                 return;
             }
 
-            var l_animationGrid = new DoubleAnimation()
+            var l_opacityAnimation = new DoubleAnimation()
             {
                 Duration = new Duration(TimeSpan.FromSeconds(1)),
                 To = (bool)p_e.NewValue ? 0.5 : 0,
             };
 
-            var l_animationObject = new ObjectAnimationUsingKeyFrames()
+            var l_visibilityAnimation = new ObjectAnimationUsingKeyFrames()
             {
                 RepeatBehavior = new RepeatBehavior(1),
                 KeyFrames =
@@ -96,8 +96,8 @@ namespace LostAlphaConfigurator.Controls
                 }
             };
 
-            l_control.m_partBorder.BeginAnimation(VisibilityProperty, l_animationObject);
-            l_control.m_partBorder.BeginAnimation(OpacityProperty, l_animationGrid);
+            l_control.m_partBorder.BeginAnimation(VisibilityProperty, l_visibilityAnimation);
+            l_control.m_partBorder.BeginAnimation(OpacityProperty, l_opacityAnimation);
             l_control.m_partContent.Visibility = (bool)p_e.NewValue ? Visibility.Visible : Visibility.Collapsed;
 
             VisualStateManager.GoToElementState(l_control.m_partBorder, (bool)p_e.NewValue ? "Active" : "Inactive", false);
