@@ -11,8 +11,7 @@ namespace LostAlphaConfigurator.Helpers
             using (var l_stream = new MemoryStream(Encoding.UTF8.GetBytes(p_json)))
             {
                 var l_serializer = new DataContractJsonSerializer(typeof(T));
-                var l_result = (T)l_serializer.ReadObject(l_stream);
-                return l_result;
+                return (T)l_serializer.ReadObject(l_stream);
             }
         }
     }

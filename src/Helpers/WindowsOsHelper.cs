@@ -35,8 +35,7 @@ namespace LostAlphaConfigurator.Helpers {
 			var l_version        = string.Empty;
 			using (var l_managementObjectCollection = new ManagementObjectSearcher(new ManagementScope(), new ObjectQuery("SELECT Version FROM Win32_OperatingSystem")).Get().GetEnumerator()) {
 				if (l_managementObjectCollection.MoveNext()) {
-					var l_obj = (ManagementObject)l_managementObjectCollection.Current;
-					l_version = l_obj["Version"].ToString();
+					l_version = l_managementObjectCollection.Current["Version"].ToString();
 				}
 			}
 

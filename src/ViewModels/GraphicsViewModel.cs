@@ -64,7 +64,7 @@ namespace LostAlphaConfigurator.ViewModels
             return;
          }
 
-         using (StreamWriter l_stream = new StreamWriter((Stream)File.Create(l_dialog.FileName)))
+         using (StreamWriter l_stream = new StreamWriter(File.Create(l_dialog.FileName)))
          {
             foreach (BaseProperty l_property in this.Properties.OrderBy(p_property => p_property.Property))
             {
