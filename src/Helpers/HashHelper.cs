@@ -31,7 +31,7 @@ namespace LostAlphaConfigurator.Helpers
 
                          do
                          {
-                             l_read = await l_stream.ReadAsync(l_buffer, 0, 4096).ConfigureAwait(false);
+                             l_read = await l_stream.ReadAsync(l_buffer, 0, l_buffer.Length).ConfigureAwait(false);
                              if (l_read > 0)
                              {
                                  l_md5.TransformBlock(l_buffer, 0, l_read, null, 0);
