@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using LostAlphaConfigurator.Extension;
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Infrastructures;
+using LostAlphaConfigurator.Infrastructures.Data.Rendering;
 using LostAlphaConfigurator.Models.Properties;
 using LostAlphaConfigurator.Models.Properties.Controls;
 using static LostAlphaConfigurator.Services.IoC;
@@ -44,7 +45,7 @@ namespace LostAlphaConfigurator.Readers
                 {
                     l_fps = uint.Parse(l_reader.GetValue(l_section, "FPS"));
                 }
-                uint l_group = 1;
+                uint l_group = (uint)Groups.General;
                 if (l_reader.Contain(l_section, "Group"))
                 {
                     l_group = uint.Parse(l_reader.GetValue(l_section, "Group"));
