@@ -835,8 +835,8 @@ namespace LostAlphaConfigurator.Models
             CanCancel = false;
             m_downloadsClient.Clear();
 
-            string l_imageChannel = Path.Combine(PathHelper.ModsImages, "mods_" + string.Join("_", ChannelName.Split(' ')) + ".ini");
-            IniReader l_iniReader = new IniReader(l_imageChannel);
+            string l_channelModsFile = Path.Combine(PathHelper.ModsImages, "mods_" + string.Join("_", ChannelName.Split(' ')) + ".ini");
+            IniReader l_iniReader = new IniReader(l_channelModsFile);
             await l_iniReader.ReadAsync().ConfigureAwait(false);
             string l_ini = Path.Combine(PathHelper.ModsFolder, FileName + ".ini");
             IniReader l_iniWriter = new IniReader(l_ini);
@@ -919,8 +919,8 @@ namespace LostAlphaConfigurator.Models
         {
             m_downloadsClient.Clear();
 
-            string l_imageChannel = Path.Combine(PathHelper.ModsImages, "mods_" + string.Join("_", ChannelName.Split(' ')) + ".ini");
-            IniReader l_iniReader = new IniReader(l_imageChannel);
+            string l_channelModsFile = Path.Combine(PathHelper.ModsImages, "mods_" + string.Join("_", ChannelName.Split(' ')) + ".ini");
+            IniReader l_iniReader = new IniReader(l_channelModsFile);
             await l_iniReader.ReadAsync().ConfigureAwait(false);
             string l_ini = Path.Combine(PathHelper.ModsFolder, FileName + ".ini");
             IniReader l_iniWriter = new IniReader(l_ini);
