@@ -163,7 +163,7 @@ namespace LostAlphaConfigurator.Readers
             {
                 string l_line = null;
 
-                while (!l_reader.EndOfStream)
+                while (!l_reader.EndOfStream || l_line?.StartsWith("[") == true)
                 {
                     l_line = l_line?.StartsWith("[") == true ? l_line : l_reader.ReadLine();
                     if (l_line == null || !l_line.StartsWith("["))
@@ -222,7 +222,7 @@ namespace LostAlphaConfigurator.Readers
             {
                 string l_line = await l_reader.ReadLineAsync().ConfigureAwait(false);
 
-                while (!l_reader.EndOfStream)
+                while (!l_reader.EndOfStream || l_line?.StartsWith("[") == true)
                 {
                     if (l_line?.StartsWith("[") != true)
                     {

@@ -88,9 +88,10 @@ namespace LostAlphaConfigurator.Readers
                             
                             case "Resolution":
                                 {
-                                    var l_query = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM CIM_VideoControllerResolution");
                                     var l_resolutions = new List<string>();
-                                    foreach (var l_wmi in l_query.Get())
+                                    using (var l_query = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM CIM_VideoControllerResolution"))
+                                    using (var l_collection = l_query.Get())
+                                    foreach (var l_wmi in l_collection)
                                     {
                                         var l_width = int.Parse(l_wmi["HorizontalResolution"].ToString());
                                         var l_height = int.Parse(l_wmi["VerticalResolution"].ToString());

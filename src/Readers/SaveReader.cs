@@ -440,7 +440,7 @@ namespace LostAlphaConfigurator.Readers
 
             if (l_result)
             {
-                l_result = await p_stream.ReadUInt32Async().ConfigureAwait(false) >= 2; // check signature
+                l_result = await p_stream.ReadInt32Async().ConfigureAwait(false) >= 2; // check signature
             }
 
             return l_result;

@@ -41,6 +41,26 @@ namespace LostAlphaConfigurator.Tests
         }
 
         [Fact]
+        public async Task HeaderOnTheLastLine_IsKeptAsAnEmptySection()
+        {
+            using (var l_game = new TestGame())
+            {
+                var l_path = l_game.Write("tail.ini", "[Mod]\nName=x\n[Extra]");
+                var l_reader = new IniReader(l_path);
+                var l_asyncReader = new IniReader(l_path);
+                var l_single = new IniReader(l_game.Write("single.ini", "[Only]"));
+
+                l_reader.Read();
+                await l_asyncReader.ReadAsync();
+                await l_single.ReadAsync();
+
+                Assert.Equal(new[] { "Mod", "Extra" }, l_reader.GetSections());
+                Assert.Equal(new[] { "Mod", "Extra" }, l_asyncReader.GetSections());
+                Assert.Equal(new[] { "Only" }, l_single.GetSections());
+            }
+        }
+
+        [Fact]
         public async Task Save_WritesWhatReadAsyncReadsBack()
         {
             using (var l_game = new TestGame())
