@@ -232,7 +232,7 @@ namespace LostAlphaConfigurator.ViewModels
             }
 
             var l_savePaths = Directory.GetFiles(PathHelper.SavedGamesFolder, "*.sav").AsParallel()
-                .Where(p_p => !p_p.Contains("all.sav")).ToList();
+                .Where(p_p => Path.GetFileName(p_p) != "all.sav").ToList();
             NoSaves = l_savePaths.Count == 0;
             var l_saveGames = await Task.WhenAll(l_savePaths.Select(ReadSave)).ConfigureAwait(false);
             await UiHelper.ExecuteAsync(() => SaveGames = new ObservableCollection<SaveGame>(
@@ -248,7 +248,13 @@ namespace LostAlphaConfigurator.ViewModels
 
             if ((m_savedForUpdate?.Count ?? 0) > 0)
             {
-                (await Task.WhenAll(m_savedForUpdate.Select(ReadSave)).ConfigureAwait(false)).Where(p_save => p_save != null).AsParallel().ForAll(p_saveGame =>
+                string[] l_paths;
+                lock (m_savedForUpdate)
+                {
+                    l_paths = m_savedForUpdate.ToArray();
+                }
+
+                (await Task.WhenAll(l_paths.Select(ReadSave)).ConfigureAwait(false)).Where(p_save => p_save != null).AsParallel().ForAll(p_saveGame =>
                 {
                     UiHelper.Execute(() =>
                     {
@@ -270,7 +276,10 @@ namespace LostAlphaConfigurator.ViewModels
                 UiHelper.Execute(() => SaveGames = new ObservableCollection<SaveGame>(SaveGames.OrderByDescending(p_s => p_s.Date)));
                 NoSaves = SaveGames.Count == 0;
 
-                m_savedForUpdate.Clear();
+                lock (m_savedForUpdate)
+                {
+                    m_savedForUpdate.RemoveRange(0, l_paths.Length);
+                }
             }
 
             foreach (var l_save in SaveGames)
@@ -327,7 +336,7 @@ namespace LostAlphaConfigurator.ViewModels
 
         private void DeleteGameSaveExecute()
         {
-            foreach (var l_file in Directory.GetFiles(PathHelper.SavedGamesFolder, Path.GetFileNameWithoutExtension(SelectedSaveGame.Name) + ".*"))
+            foreach (var l_file in Directory.GetFiles(PathHelper.SavedGamesFolder, SelectedSaveGame.Name + ".*").Where(p_file => Path.GetFileNameWithoutExtension(p_file) == SelectedSaveGame.Name))
             {
                 File.Delete(l_file);
             }
@@ -354,8 +363,7 @@ namespace LostAlphaConfigurator.ViewModels
                     {
                         var l_ddsBytes = new byte[l_stream.Length];
                         await l_stream.ReadAsync(l_ddsBytes, 0, (int)l_stream.Length);
-                        Bitmap l_bitmap = DDSReader.ToBitmap(l_ddsBytes);
-
+                        using (Bitmap l_bitmap = DDSReader.ToBitmap(l_ddsBytes))
                         using (MemoryStream l_memory = new MemoryStream())
                         {
                             l_bitmap.Save(l_memory, ImageFormat.Bmp);
@@ -585,13 +593,13 @@ namespace LostAlphaConfigurator.ViewModels
                 NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.CreationTime | NotifyFilters.FileName
             };
 
-            l_watcher.Created += (p_sender, p_args) => m_savedForUpdate.Add(p_args.FullPath);
-            l_watcher.Changed += (p_sender, p_args) => m_savedForUpdate.Add(p_args.FullPath);
+            l_watcher.Created += (p_sender, p_args) => { lock (m_savedForUpdate) m_savedForUpdate.Add(p_args.FullPath); };
+            l_watcher.Changed += (p_sender, p_args) => { lock (m_savedForUpdate) m_savedForUpdate.Add(p_args.FullPath); };
             l_watcher.Renamed += async (p_sender, p_args) => await LoadSavesAsync().ConfigureAwait(false);
 
             l_watcher.Deleted += (p_sender, p_args) =>
             {
-                if (SaveGames == null)
+                if (SaveGames == null || Path.GetExtension(p_args.Name) != ".sav")
                 {
                     return;
                 }
