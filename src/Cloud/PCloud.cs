@@ -1,5 +1,6 @@
 using LostAlphaConfigurator.Helpers;
 using LostAlphaConfigurator.Models.Cloud;
+using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -27,21 +28,21 @@ namespace LostAlphaConfigurator.Cloud {
 		public static Task<FileHashModel> GetFileHashAsync(string p_path, string p_key = null) {
 			return RequestAsync<FileHashModel>("checksumfile",
 				p_key ?? DefaultKey,
-				"path=" + p_path,
+				"path=" + Uri.EscapeDataString(p_path),
 				"folderid=0");
 		}
 
 		public static FileLinkModel GetFileLink(string p_path, string p_key = null) {
 			return Request<FileLinkModel>("getfilelink",
 				p_key ?? DefaultKey,
-				"path=" + p_path,
+				"path=" + Uri.EscapeDataString(p_path),
 				"folderid=0");
 		}
 
 		public static Task<FileLinkModel> GetFileLinkAsync(string p_path, string p_key = null) {
 			return RequestAsync<FileLinkModel>("getfilelink",
 				p_key ?? DefaultKey,
-				"path=" + p_path,
+				"path=" + Uri.EscapeDataString(p_path),
 				"folderid=0");
 		}
 
@@ -53,7 +54,7 @@ namespace LostAlphaConfigurator.Cloud {
 
 		public static Task<FileHashModel> GetUserInfoAsync(string p_key = null) {
 			return RequestAsync<FileHashModel>("userinfo",
-				p_key);
+				p_key ?? DefaultKey);
 		}
 
 		#endregion

@@ -13,9 +13,11 @@ namespace LostAlphaConfigurator.Helpers
             var l_uri = new Uri(p_url);
             var l_addresses = await Dns.GetHostAddressesAsync(l_uri.Host).ConfigureAwait(false);
 
-            var l_sender = new Ping();
-            var l_reply = await l_sender.SendPingAsync(l_addresses.First()).ConfigureAwait(false);
-            return l_reply?.RoundtripTime ?? long.MaxValue;
+            using (var l_sender = new Ping())
+            {
+                var l_reply = await l_sender.SendPingAsync(l_addresses.First()).ConfigureAwait(false);
+                return l_reply?.RoundtripTime ?? long.MaxValue;
+            }
         }
     }
 }

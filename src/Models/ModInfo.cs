@@ -657,7 +657,7 @@ namespace LostAlphaConfigurator.Models
                 return;
             }
 
-            List<Content> cloudFiles = (await PCloud.GetFilesAsync(Key).ConfigureAwait(false)).Metadata.Contents.Where(p_c => p_c.Path.Contains(FileName)).ToList();
+            List<Content> cloudFiles = (await PCloud.GetFilesAsync(Key).ConfigureAwait(false)).Metadata.Contents.Where(p_c => p_c.Name.StartsWith(FileName + ".")).ToList();
             m_downloadFilesCount = cloudFiles.Count(p_m => Path.GetExtension(p_m.Name)?.Contains("db") ?? false);
 
             if (m_downloadFilesCount == 0)
@@ -728,7 +728,7 @@ namespace LostAlphaConfigurator.Models
                 return;
             }
 
-            List<Content> files = (await PCloud.GetFilesAsync(Key).ConfigureAwait(false)).Metadata.Contents.Where(p_c => p_c.Path.Contains(FileName)).ToList();
+            List<Content> files = (await PCloud.GetFilesAsync(Key).ConfigureAwait(false)).Metadata.Contents.Where(p_c => p_c.Name.StartsWith(FileName + ".")).ToList();
             m_downloadFilesCount = files.Count(p_m => Path.GetExtension(p_m.Name)?.Contains("db") ?? false);
 
             if (m_downloadFilesCount == 0)
@@ -798,6 +798,8 @@ namespace LostAlphaConfigurator.Models
         /// <param name="p_e">Аргументы.</param>
         private async void WebClient_DownloadFileCompleted(object p_sender, AsyncCompletedEventArgs p_e)
         {
+            ((WebClient)p_sender).Dispose();
+
             if (p_e.Cancelled || p_e.Error != null || !IsDownloading)
             {
                 m_downloads.TryRemove(p_e.UserState.ToString(), out _);
@@ -880,6 +882,8 @@ namespace LostAlphaConfigurator.Models
         /// <param name="p_e">Аргументы.</param>
         private async void WebClient_UpdateFileCompleted(object p_sender, AsyncCompletedEventArgs p_e)
         {
+            ((WebClient)p_sender).Dispose();
+
             if (p_e.Cancelled || p_e.Error != null || !IsDownloading)
             {
                 m_downloads.TryRemove(p_e.UserState.ToString(), out _);

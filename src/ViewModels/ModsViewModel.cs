@@ -219,20 +219,17 @@ namespace LostAlphaConfigurator.ViewModels
             var l_lang = ("." + (CultureInfo.DefaultThreadCurrentCulture?.TwoLetterISOLanguageName.ToLower() ?? "en")).
                 Replace(".en", string.Empty);
 
-            var tempFileName = Path.GetTempFileName();
             if (await ConnectionHelper.CheckInternetAsync().ConfigureAwait(false))
             {
-                if (await ConnectionHelper.CheckInternetAsync().ConfigureAwait(false))
+                var tempFileName = Path.GetTempFileName();
+                using (var l_httpClient = new HttpClient())
                 {
-                    using (var l_httpClient = new HttpClient())
-                    {
-                        var l_channelLink = await PCloud.GetFileLinkAsync("/Channels.ini").ConfigureAwait(false);
-                        File.WriteAllText(
-                            tempFileName,
-                            await l_httpClient.
-                                GetStringAsync($"http://{l_channelLink.Hosts[0]}{l_channelLink.Path}").
-                                ConfigureAwait(false));
-                    }
+                    var l_channelLink = await PCloud.GetFileLinkAsync("/Channels.ini").ConfigureAwait(false);
+                    File.WriteAllText(
+                        tempFileName,
+                        await l_httpClient.
+                            GetStringAsync($"http://{l_channelLink.Hosts[0]}{l_channelLink.Path}").
+                            ConfigureAwait(false));
                 }
 
                 var l_cloudChannelReader = new IniReader(tempFileName);
@@ -854,7 +851,6 @@ namespace LostAlphaConfigurator.ViewModels
                 }
             }
 
-            l_disabledModsForEnable.Add(p_modInfo);
             if ((l_disabledModsForEnable.Concat(l_modsForDisable)).Any(p_m => p_m.NeedNewGame))
             {
                 var l_message = new StringBuilder();
@@ -876,6 +872,7 @@ namespace LostAlphaConfigurator.ViewModels
                 }
             }
 
+            l_disabledModsForEnable.Add(p_modInfo);
             l_disabledModsForEnable.AddRange(l_modsForDisable);
             l_disabledModsForEnable.AddRange(l_dependentMods);
 
@@ -939,8 +936,10 @@ namespace LostAlphaConfigurator.ViewModels
                 return null;
             }
 
-            var l_webClient = new WebClient();
-            l_webClient.DownloadFile($"http://{l_fileLink.Hosts[0]}{l_fileLink.Path}", Path.Combine(PathHelper.ModsImages, $"{p_section}.jpg"));
+            using (var l_webClient = new WebClient())
+            {
+                l_webClient.DownloadFile($"http://{l_fileLink.Hosts[0]}{l_fileLink.Path}", Path.Combine(PathHelper.ModsImages, $"{p_section}.jpg"));
+            }
             return Path.Combine(PathHelper.ModsImages, $"{p_section}.jpg");
         }
 
