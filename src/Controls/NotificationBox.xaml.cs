@@ -33,7 +33,7 @@ namespace LostAlphaConfigurator.Controls
                 Title = string.Empty,
             };
             l_box.Owner = (System.Windows.Application.Current.MainWindow?.IsVisible ?? false) ? System.Windows.Application.Current.MainWindow : null;
-            l_box.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            l_box.WindowStartupLocation = (System.Windows.Application.Current.MainWindow?.IsVisible ?? false) ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             l_box.MessageContainer.Text = p_message;
             l_box.AddButtons(MessageBoxButton.OK);
             l_box.AddImage(MessageBoxImage.None);
@@ -211,13 +211,19 @@ namespace LostAlphaConfigurator.Controls
             switch (p_image)
             {
                 case MessageBoxImage.Error:
+                    System.Media.SystemSounds.Hand.Play();
+                    break;
+
                 case MessageBoxImage.Warning:
+                    System.Media.SystemSounds.Exclamation.Play();
+                    break;
+
+                case MessageBoxImage.Info:
                     System.Media.SystemSounds.Asterisk.Play();
                     break;
 
                 case MessageBoxImage.None:
                 case MessageBoxImage.Question:
-                case MessageBoxImage.Info:
                 case MessageBoxImage.Success:
                     System.Media.SystemSounds.Beep.Play();
                     break;

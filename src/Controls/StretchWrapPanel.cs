@@ -52,8 +52,8 @@ namespace LostAlphaConfigurator.Controls {
 		protected override Size MeasureOverride(Size p_constraint) {
 			var maxSize = new Size(0, 0);
 
-			var columnCount = Math.Ceiling(p_constraint.Width / ItemWidth);
-			m_childSize = p_constraint.Width = p_constraint.Width / columnCount;
+			var columnCount = double.IsPositiveInfinity(p_constraint.Width) ? 1 : Math.Max(1, Math.Ceiling(p_constraint.Width / ItemWidth));
+			m_childSize = p_constraint.Width = double.IsPositiveInfinity(p_constraint.Width) ? ItemWidth : p_constraint.Width / columnCount;
 
 			foreach (UIElement item in Children) {
 				item.Measure(p_constraint);

@@ -15,7 +15,8 @@ namespace LostAlphaConfigurator.Helpers
 
             if (l_key != null)
             {
-                if (Version.TryParse(l_key.GetValue("InstallVers").ToString(), out var l_version))
+                using (l_key)
+                if (Version.TryParse(l_key.GetValue("InstallVers")?.ToString(), out var l_version))
                 {
                     return l_version;
                 }

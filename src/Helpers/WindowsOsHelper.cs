@@ -33,7 +33,9 @@ namespace LostAlphaConfigurator.Helpers {
 
 			var l_windowsVersion = WindowsVersion.Unsupported;
 			var l_version        = string.Empty;
-			using (var l_managementObjectCollection = new ManagementObjectSearcher(new ManagementScope(), new ObjectQuery("SELECT Version FROM Win32_OperatingSystem")).Get().GetEnumerator()) {
+			using (var l_searcher = new ManagementObjectSearcher(new ManagementScope(), new ObjectQuery("SELECT Version FROM Win32_OperatingSystem")))
+			using (var l_objCollection = l_searcher.Get())
+			using (var l_managementObjectCollection = l_objCollection.GetEnumerator()) {
 				if (l_managementObjectCollection.MoveNext()) {
 					l_version = l_managementObjectCollection.Current["Version"].ToString();
 				}
